@@ -2,7 +2,6 @@ using System;
 using HarmonyLib;
 using Mafi;
 using Mafi.Base;
-using Mafi.Base.Prototypes.Storage;
 using Mafi.Base.Prototypes.Trains;
 using Mafi.Core;
 using Mafi.Core.Entities;

@@ -178,6 +178,36 @@ internal class DepartConditionRow : Row {
     private readonly ButtonIcon m_toggleBtn;
     private readonly ButtonIcon m_removeBtn;
 
+    public DepartConditionRow(
+        UiContext context,
+        Func<Option<ITrainStationRootWithRules>> stationRootFn,
+        StationDepartCondition condition,
+        ITrainStationRootWithRules root) : base(2.pt()) {
+        m_stationRootFn = stationRootFn;
+        m_condition = condition;
+
+        m_productIcon = new Icon().Value(condition.Product.IconPath);
+        m_thresholdLabel = new Label(new LocStrFormatted(""));
+        UpdateThresholdDisplay();
+        m_decreaseBtn = new ButtonIcon(Button.General, "Assets/Unity/UserInterface/General/Minus128.png")
+            .OnClick(OnDecreaseClick);
+        m_increaseBtn = new ButtonIcon(Button.General, "Assets/Unity/UserInterface/General/Plus128.png")
+            .OnClick(OnIncreaseClick);
+        m_toggleBtn = new ButtonIcon(Button.General, condition.IsEnabled
+                ? "Assets/Unity/UserInterface/General/Checkmark128.png"
+                : "Assets/Unity/UserInterface/General/Close128.png")
+            .OnClick(OnToggleClick);
+        m_removeBtn = new ButtonIcon(Button.General, "Assets/Unity/UserInterface/General/Trash128.png")
+            .OnClick(OnRemoveClick);
+
+        this.Add(m_productIcon);
+        this.Add(m_thresholdLabel);
+        this.Add(m_decreaseBtn);
+        this.Add(m_increaseBtn);
+        this.Add(m_toggleBtn);
+        this.Add(m_removeBtn);
+    }
+
     private void UpdateThresholdDisplay() {
         m_thresholdLabel.Value(new LocStrFormatted($"{m_condition.ThresholdQuantity.ToString()}"));
     }
