@@ -53,8 +53,8 @@ var train = new Train(new TrainsManager(stationManager)) {
     CurrentStation = Option.Some<ITrainStationBase>(root),
     StationInactiveDuration = new Duration(100),
 };
-void Verdict() => Console.WriteLine(
-    $"Train: inactive {train.StationInactiveDuration}, may depart: {train.DepartConditionsMet()}");
+void Verdict(string when) => Console.WriteLine(
+    $"{when}: train inactive {train.StationInactiveDuration}, may depart: {train.DepartConditionsMet()}");
 
 Console.WriteLine("== Auto-receive");
 smartUnit.TryAssignProduct(copper);
@@ -67,10 +67,9 @@ smartUnit.StoredQuantity = 40.Quantity();
 Console.WriteLine($"Smart module received {smartUnit.StoredQuantity} Iron");
 
 Console.WriteLine("== Train held while an unloading smart module holds cargo");
-Verdict();
+Verdict("Smart module holds 40 Iron");
 smartUnit.StoredQuantity = 0.Quantity();
-Console.WriteLine("Iron moved on, the module is empty");
-Verdict();
+Verdict("Smart module empty");
 
 Console.WriteLine("== Auto-clear");
 smartUnit.ShouldConnectToWagon = true;
@@ -97,29 +96,29 @@ void Show(string step) {
     window.SyncUpdate();
     var list = tab.Content.All<ScrollColumn>().Single().Children;
     Console.WriteLine($"{step}: " + string.Join("; ", list.Select(e => e is Label label ? label.Text
-        : $"{((Icon)e.Children[0]).Path}, threshold {((Label)e.Children[1]).Text}, "
+        : $"{Path.GetFileNameWithoutExtension(((Icon)e.Children[0]).Path)}, threshold {((Label)e.Children[1]).Text}, "
         + $"enabled {((ButtonIcon)e.Children[4]).Icon.Path.EndsWith("Checkmark128.png")}")));
 }
 void Press(int button) => ((Button)tab.Content.All<ScrollColumn>().Single().Children[0].Children[button]).Click();
 Show("Opened");
-Verdict();
+Verdict("No condition");
 tab.Content.All<ButtonIconText>().Single().Click();
 var options = tab.Content.All<ProtoPickerOptionButton>().ToList();
 Console.WriteLine("Add condition offers: " + string.Join(", ", options.Select(o => o.Proto.Id)));
 options.Single(o => o.Proto == coal).Click();
 Show("Coal picked");
 smartLoose.StoredQuantity = 50.Quantity();
-Verdict();
+Verdict("50 Coal stored");
 Press(3);
 Show("Raised");
 Press(2);
 Show("Lowered");
 smartLoose.StoredQuantity = 150.Quantity();
-Verdict();
+Verdict("150 Coal stored");
 smartLoose.StoredQuantity = 50.Quantity();
 Press(4);
 Show("Disabled");
-Verdict();
+Verdict("50 Coal stored, condition disabled");
 Press(5);
 Show("Removed");
 

@@ -157,8 +157,7 @@ namespace Mafi.Unity.UiToolkit.Library {
     }
 
     public class ButtonIconText : ButtonIcon {
-        public ButtonIconText(string style, string iconPath, LocStrFormatted text) : base(style, iconPath) { Text = text.Value; }
-        public string Text { get; }
+        public ButtonIconText(string style, string iconPath, LocStrFormatted text) : base(style, iconPath) { }
     }
 
     public class PanelSubHeader : UiComponent {
