@@ -53,7 +53,8 @@ public class DepartureTests {
         var station = new Station();
         station.Root.ArrivalRules.Add(Host.Iron, new TrainStationArrivalRule(Host.Iron, false));
         station.Root.ArrivalRules.Add(Host.Coal, new TrainStationArrivalRule(Host.Coal, true));
-        var (window, tab) = Open(station, station.Root);
+        ITrainStationRootWithRules? shown = station.Root;
+        var (window, tab) = Open(station, () => shown);
         Assert.Equal("Departure conditions", window.Tabs.Single().Title.Value);
         Assert.Equal("Assets/Unity/UserInterface/General/Export128.png", window.Tabs.Single().IconPath);
         Assert.Equal("No departure conditions", Assert.IsType<Label>(List(window).Single()).Text);
@@ -64,6 +65,11 @@ public class DepartureTests {
 
         Press(window, 3);
         Assert.Equal("110", Threshold(window));
+        shown = new Station().Root;
+        window.SyncUpdate();
+        Assert.Equal("No departure conditions", Assert.IsType<Label>(List(window).Single()).Text);
+        shown = station.Root;
+        window.SyncUpdate();
         Press(window, 4);
         Assert.EndsWith("Close128.png", ((ButtonIcon)List(window)[0].Children[4]).Icon.Path);
         window.SyncUpdate();
@@ -74,7 +80,7 @@ public class DepartureTests {
         Assert.Equal("No departure conditions", Assert.IsType<Label>(List(window).Single()).Text);
         Assert.False(StationDepartConditionManager.HasAnyCondition(station.Root));
 
-        var (noStation, _) = Open(station, null);
+        var (noStation, _) = Open(station, () => null);
         Assert.Equal("No departure conditions", Assert.IsType<Label>(List(noStation).Single()).Text);
     }
 
@@ -83,7 +89,7 @@ public class DepartureTests {
         var station = new Station();
         station.Root.ArrivalRules.Add(Host.Iron, new TrainStationArrivalRule(Host.Iron, false));
         StationDepartConditionManager.SetCondition(station.Root, Host.Iron, 25.Quantity(), false);
-        var (window, _) = Open(station, station.Root);
+        var (window, _) = Open(station, () => station.Root);
 
         Assert.Equal(new[] { Host.Copper, Host.Coal, Host.Water }, Pick(window, Host.Water));
         Assert.True(StationDepartConditionManager.GetCondition(station.Root, Host.Water).Value.IsForLoading);
@@ -95,8 +101,8 @@ public class DepartureTests {
         Assert.Equal("1", Threshold(window));
     }
 
-    private static (TrainStationConfigurationUi, UiComponent) Open(Station station, ITrainStationRootWithRules? root) {
-        Func<Option<ITrainStationRootWithRules>> rootFn = () => root == null ? default : Option.Some(root);
+    private static (TrainStationConfigurationUi, UiComponent) Open(Station station, Func<ITrainStationRootWithRules?> root) {
+        Func<Option<ITrainStationRootWithRules>> rootFn = () => root() is { } shown ? Option.Some(shown) : default;
         var window = new TrainStationConfigurationUi(rootFn, new UiContext(Host.Db), rootFn, station.Manager, null!, Host.Db, null!);
         window.SyncUpdate();
         return (window, window.Tabs.Single().Content);

@@ -1,3 +1,4 @@
+using System;
 using System.Reflection;
 using HarmonyLib;
 using Mafi;
@@ -54,8 +55,8 @@ internal static class StationInactiveDurationPatch {
                     break;
                 }
             }
-        } catch {
-            // Silently ignore any errors
+        } catch (Exception e) {
+            Log.Warning($"[EVVANOR.SmartTrainStation] Inactive duration check failed: {e.Message}");
         }
     }
 }

@@ -84,9 +84,9 @@ internal class StationDepartConditionTab : Column {
             .Padding(2.pt())
             .AlignSelfCenter();
 
-        // Observe changes and refresh
-        this.Observe(() => StationDepartConditionManager.Version)
-            .DoOnSync(_ => RefreshConditionList(m_stationRootFn().ValueOrNull));
+        // Observe changes and the shown station, and refresh
+        this.Observe(() => (StationDepartConditionManager.Version, m_stationRootFn().ValueOrNull))
+            .DoOnSync(x => RefreshConditionList(x.ValueOrNull));
     }
 
     /// <summary>
