@@ -42,12 +42,11 @@ internal static class DepartConditionsMetPatch {
             var trainsManager = (TrainsManager)s_trainsManagerField.GetValue(__instance)!;
             if (trainsManager == null) return;
 
-            TrainStationGroup? group;
-            if (!trainsManager.TrainStationManager.TrainStationEntities.TryGetValue(currentStation, out group)) {
+            if (!trainsManager.TrainStationManager.TrainStationEntities.TryGetValue(currentStation, out var group)) {
                 return;
             }
 
-            var stationDepartRoot = group!.StationRootEntity;
+            var stationDepartRoot = group.StationRootEntity;
 
             var rootWithRules = stationDepartRoot as ITrainStationRootWithRules;
             // Only roots that carry arrival rules can be checked, because each condition looks up

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using HarmonyLib;
 using Mafi;
 using Mafi.Base;
@@ -18,7 +19,7 @@ namespace EVVANOR.SmartTrainStation.Patches;
 /// </summary>
 internal static class SmartStationPatch {
     /// <summary>Smart station module IDs that receive the auto-fill and pull behavior.</summary>
-    private static readonly System.Collections.Generic.HashSet<string> SMART_STATION_IDS = new System.Collections.Generic.HashSet<string> {
+    private static readonly HashSet<string> SMART_STATION_IDS = new HashSet<string> {
         "CiPP-SmartStation-Unit.proto",
         "CiPP-SmartStation-UnitElectric.proto",
         "CiPP-SmartStation-Loose.proto",

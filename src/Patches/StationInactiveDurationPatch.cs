@@ -36,15 +36,14 @@ internal static class StationInactiveDurationPatch {
             var trainsManager = (TrainsManager)s_trainsManagerField.GetValue(__instance)!;
             if (trainsManager == null) return;
 
-            TrainStationGroup? group;
-            if (!trainsManager.TrainStationManager.TrainStationEntities.TryGetValue(currentStation, out group)) {
+            if (!trainsManager.TrainStationManager.TrainStationEntities.TryGetValue(currentStation, out var group)) {
                 return;
             }
 
             // Check all stations in the group for unloading smart station modules holding cargo
-            foreach (var sne in group.StationEntities) {
+            foreach (var stationEntity in group.StationEntities) {
                 // Non-module station entities and modules that are not smart are ignored.
-                var module = sne.Station as TrainStationModule;
+                var module = stationEntity.Station as TrainStationModule;
                 if (module == null || !SmartStationPatch.IsSmartStationModule(module)) continue;
                 // Only unloading modules count; a loading smart module with cargo never holds the
                 // train.

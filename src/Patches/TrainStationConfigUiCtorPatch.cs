@@ -1,4 +1,5 @@
 using System;
+using EVVANOR.SmartTrainStation.Ui;
 using HarmonyLib;
 using Mafi;
 using Mafi.Core.Trains;
@@ -52,11 +53,11 @@ internal static class TrainStationConfigUiCtorPatch {
                 return;
             }
 
-            var column = new EVVANOR.SmartTrainStation.Ui.StationDepartConditionTab(stationRootFn, context, stationManager);
+            var tab = new StationDepartConditionTab(stationRootFn, context, stationManager);
             Log.Info("[EVVANOR.SmartTrainStation] UiPatch: StationDepartConditionTab created, adding tab...");
             __instance.AddTab(
                 ModTranslation.Loc("EVVANOR_SmartStation_DepartConditionsTab"),
-                column,
+                tab,
                 "Assets/Unity/UserInterface/General/Export128.png");
             Log.Info("[EVVANOR.SmartTrainStation] UiPatch: Departure conditions tab added successfully");
         } catch (Exception e) {

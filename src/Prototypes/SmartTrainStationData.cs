@@ -36,13 +36,13 @@ internal partial class SmartTrainStationData : IModData {
             new Vector2f(5, 0)));
 
         bool isComputationSync = false;
-        var parseResult = registrator.LayoutParser;
+        var layoutParser = registrator.LayoutParser;
         // Shifts the track two tiles along negative y relative to the module layout.
         var offset = new RelTile2f(0, -2);
 
         if (!TrainTrackTrajectoryData.TryCreateFromCurve(
                 STATION_ID, curve, isComputationSync,
-                parseResult.SomeOption(),
+                layoutParser.SomeOption(),
                 out var curveData, out var trackLayout, out var failureMessage,
                 default(ThicknessTilesF),
                 default(ThicknessTilesF),
