@@ -54,17 +54,13 @@ internal class StationDepartConditionTab : Column {
             Button.General,
             "Assets/Unity/UserInterface/General/Plus128.png",
             ModTranslation.Loc("EVVANOR_SmartStation_AddDepartCondition"));
-        // Evaluated each time the picker opens, so products that gained a condition since the last
-        // open drop out of the list.
-        Func<IEnumerable<ProductProto>> productsFilter = () => GetAvailableProducts();
-        Func<ProductProto, ProtoPickerOptionButton> productFactory = ProtoPickerFactories.ProductFactory;
-        Action<ProductProto> onProductSelected = OnProductSelected;
         // The popup attaches itself to the add button; no reference is kept because the button
-        // owns it from here on.
+        // owns it from here on. The filter is evaluated each time the picker opens, so products
+        // that gained a condition since the last open drop out of the list.
         new ProtoPickerPopup<ProductProto>(
-            productsFilter,
-            productFactory,
-            onProductSelected,
+            GetAvailableProducts,
+            ProtoPickerFactories.ProductFactory,
+            OnProductSelected,
             m_addConditionBtn,
             ModTranslation.Loc("EVVANOR_SmartStation_AddDepartCondition"),
             ProtoPickerConfig.Products,
@@ -209,46 +205,46 @@ internal class DepartConditionRow : Row {
     }
 
     private void UpdateThresholdDisplay() {
-        m_thresholdLabel.Value(new LocStrFormatted($"{m_condition.ThresholdQuantity.ToString()}"));
+        m_thresholdLabel.Value(new LocStrFormatted(m_condition.ThresholdQuantity.ToString()));
     }
 
-        /// <summary>
-        /// Lowers by 10 and clamps at 1, so a threshold never reaches zero or below: 5 becomes 1,
-        /// 25 becomes 15.
-        /// </summary>
-        private void OnDecreaseClick() {
-            var root = m_stationRootFn().ValueOrNull;
-            if (root == null) return;
-            var newVal = m_condition.ThresholdQuantity - 10.Quantity();
-            if (newVal < 1.Quantity()) newVal = 1.Quantity();
-            StationDepartConditionManager.SetCondition(root, m_condition.Product, newVal, m_condition.IsForLoading);
-        }
+    /// <summary>
+    /// Lowers by 10 and clamps at 1, so a threshold never reaches zero or below: 5 becomes 1,
+    /// 25 becomes 15.
+    /// </summary>
+    private void OnDecreaseClick() {
+        var root = m_stationRootFn().ValueOrNull;
+        if (root == null) return;
+        var newVal = m_condition.ThresholdQuantity - 10.Quantity();
+        if (newVal < 1.Quantity()) newVal = 1.Quantity();
+        StationDepartConditionManager.SetCondition(root, m_condition.Product, newVal, m_condition.IsForLoading);
+    }
 
-        /// <summary>
-        /// Raises by 10 with no upper bound; for example 100 becomes 110.
-        /// </summary>
-        private void OnIncreaseClick() {
-            var root = m_stationRootFn().ValueOrNull;
-            if (root == null) return;
-            var newVal = m_condition.ThresholdQuantity + 10.Quantity();
-            StationDepartConditionManager.SetCondition(root, m_condition.Product, newVal, m_condition.IsForLoading);
-        }
+    /// <summary>
+    /// Raises by 10 with no upper bound; for example 100 becomes 110.
+    /// </summary>
+    private void OnIncreaseClick() {
+        var root = m_stationRootFn().ValueOrNull;
+        if (root == null) return;
+        var newVal = m_condition.ThresholdQuantity + 10.Quantity();
+        StationDepartConditionManager.SetCondition(root, m_condition.Product, newVal, m_condition.IsForLoading);
+    }
 
-        /// <summary>
-        /// Flips the flag on the row's own condition object, then writes it back through
-        /// SetCondition so the version changes and the list refreshes.
-        /// </summary>
-        private void OnToggleClick() {
-            m_condition.IsEnabled = !m_condition.IsEnabled;
-            m_toggleBtn.Icon.Value(
-                m_condition.IsEnabled ? "Assets/Unity/UserInterface/General/Checkmark128.png" : "Assets/Unity/UserInterface/General/Close128.png");
-            var root = m_stationRootFn().ValueOrNull;
-            // With no station the flag and icon still change, but nothing is written back.
-            if (root != null) StationDepartConditionManager.SetCondition(root, m_condition.Product, m_condition.ThresholdQuantity, m_condition.IsForLoading);
-        }
+    /// <summary>
+    /// Flips the flag on the row's own condition object, then writes it back through
+    /// SetCondition so the version changes and the list refreshes.
+    /// </summary>
+    private void OnToggleClick() {
+        m_condition.IsEnabled = !m_condition.IsEnabled;
+        m_toggleBtn.Icon.Value(
+            m_condition.IsEnabled ? "Assets/Unity/UserInterface/General/Checkmark128.png" : "Assets/Unity/UserInterface/General/Close128.png");
+        var root = m_stationRootFn().ValueOrNull;
+        // With no station the flag and icon still change, but nothing is written back.
+        if (root != null) StationDepartConditionManager.SetCondition(root, m_condition.Product, m_condition.ThresholdQuantity, m_condition.IsForLoading);
+    }
 
-        private void OnRemoveClick() {
-            var root = m_stationRootFn().ValueOrNull;
-            if (root != null) StationDepartConditionManager.RemoveCondition(root, m_condition.Product);
-        }
+    private void OnRemoveClick() {
+        var root = m_stationRootFn().ValueOrNull;
+        if (root != null) StationDepartConditionManager.RemoveCondition(root, m_condition.Product);
+    }
 }
